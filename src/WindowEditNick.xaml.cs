@@ -22,13 +22,16 @@ namespace FlatOut_Tools
         public WindowEditNick(string path)
         {
             this.InitializeComponent();
-            // GetFiles throws if the Savegame folder is missing. The refresh handler checks Exists
-            // before listing.
+            // GetFiles throws if the Savegame folder is missing, so the list is filled only when
+            // it exists, as the refresh handler does.
             s_dir = new DirectoryInfo(path + @"\Savegame");
-            profileFiles = s_dir.GetFiles("player*.sav");
-            foreach (FileInfo file in this.profileFiles)
+            if (s_dir.Exists)
             {
-                listProfs.Items.Add(file.Name);
+                profileFiles = s_dir.GetFiles("player*.sav");
+                foreach (FileInfo file in this.profileFiles)
+                {
+                    listProfs.Items.Add(file.Name);
+                }
             }
         }
 
@@ -57,6 +60,11 @@ namespace FlatOut_Tools
 
         private void check_more18s_Click(object sender, RoutedEventArgs e)
         {
+            // After a read the profile is read again, so it is shown in the layout just chosen.
+            if (this.sw)
+            {
+                this.buttonReadProf_Click(sender, e);
+            }
         }
 
         private void textOut_nick1_TextChanged(object sender, TextChangedEventArgs e)
@@ -378,10 +386,11 @@ namespace FlatOut_Tools
 	        // characters, which is why the money box is disabled above 18.
 	        if (textBytes_2.Length <= 18)
 	        {
-                // If parsing fails, TryParse sets Money_val to 0, so the box shows 0. Offsets 136
-                // onward keep their old contents, but the nick has already been written.
-                if (int.TryParse(this.textMoney.Text, out this.Money_val))
+                // If parsing fails, Money_val keeps the last good value and the box shows it again.
+                // Offsets 136 onward keep their old contents, but the nick has already been written.
+                if (int.TryParse(this.textMoney.Text, out int money))
 		        {
+                    this.Money_val = money;
                     byte[] moneyBlocks = BitConverter.GetBytes(this.Money_val);
 
                     stream.Position = 136;
