@@ -37,11 +37,12 @@ namespace FlatOut_Tools
 
         private void listProfs_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
-            // SelectedIndex is -1 after a refresh clears the list, and reading then has no file to
-            // address.
+            // SelectedIndex is -1 after a refresh clears the list, and reading or saving then has
+            // no file to address.
             if (listProfs.SelectedIndex == -1)
             {
                 buttonReadProf.IsEnabled = false;
+                this.buttonModifyNick.IsEnabled = false;
                 textOut_nick1.IsReadOnly = true;
                 textOut_nick2.IsReadOnly = true;
                 sw = false;
@@ -314,6 +315,15 @@ namespace FlatOut_Tools
                 }
             }
 
+            // A bad money value in the short layout also stops the save before the file is opened,
+            // and the box shows the last good value again.
+            if (!int.TryParse(this.textMoney.Text, out int money) && textBytes_2.Length <= 18)
+            {
+                System.Windows.MessageBox.Show("Значение в поле " + "\"Деньги игрока (CR)\"" + " должно быть в промежутке от " + int.MinValue.ToString() + " до " + int.MaxValue.ToString(), "Неверное значение", MessageBoxButton.OK, MessageBoxImage.Hand);
+                this.textMoney.Text = this.Money_val.ToString();
+                return;
+            }
+
             this.textNick_HEX1.Text = null;
             this.textNick_HEX2.Text = null;
             // File.OpenWrite does not truncate, so every byte outside the ranges written below
@@ -386,26 +396,17 @@ namespace FlatOut_Tools
 	        // characters, which is why the money box is disabled above 18.
 	        if (textBytes_2.Length <= 18)
 	        {
-                // If parsing fails, Money_val keeps the last good value and the box shows it again.
-                // Offsets 136 onward keep their old contents, but the nick has already been written.
-                if (int.TryParse(this.textMoney.Text, out int money))
-		        {
-                    this.Money_val = money;
-                    byte[] moneyBlocks = BitConverter.GetBytes(this.Money_val);
+                // The money value was checked before the file was opened.
+                this.Money_val = money;
+                byte[] moneyBlocks = BitConverter.GetBytes(this.Money_val);
 
-                    stream.Position = 136;
-                    stream.Write(moneyBlocks, 0, moneyBlocks.Length);
+                stream.Position = 136;
+                stream.Write(moneyBlocks, 0, moneyBlocks.Length);
 
-                    // 0x88 is 136, so zeroing starts at 140, right after the four money bytes.
-                    for (int i3 = 0x88 + moneyBlocks.Length; i3 < 203; i3++)
-			        {
-                        stream.WriteByte(0x0);
-			        }
-		        }
-		        else
+                // 0x88 is 136, so zeroing starts at 140, right after the four money bytes.
+                for (int i3 = 0x88 + moneyBlocks.Length; i3 < 203; i3++)
 		        {
-                    System.Windows.MessageBox.Show("Значение в поле " + "\"Деньги игрока (CR)\"" + " должно быть в промежутке от " + int.MinValue.ToString() + " до " + int.MaxValue.ToString(), "Неверное значение", MessageBoxButton.OK, MessageBoxImage.Hand);
-                    this.textMoney.Text = this.Money_val.ToString();
+                    stream.WriteByte(0x0);
 		        }
 	        }
 	        else
@@ -456,6 +457,7 @@ namespace FlatOut_Tools
 				        {
 					        if(i3 % 2 == 0)
 					        {
+						        this.textNick_HEX2.Text += string.Format("{0,1:X} ", textBytes_2[(i3 - 104) / 2]);
 						        stream.WriteByte( textBytes_2[(i3 - 104) / 2] );
 					        }
 					        else
@@ -496,6 +498,9 @@ namespace FlatOut_Tools
         {
             this.listProfs.Items.Clear();
 			
+            // Exists is cached from its first read, so a Savegame folder made since then is seen
+            // only after a Refresh.
+            this.s_dir.Refresh();
             if (this.s_dir.Exists)
             {
                 this.profileFiles = this.s_dir.GetFiles("player*.sav");
