@@ -201,7 +201,7 @@ namespace FlatOut_Tools
 
             // This box must match the layout the profile was saved in. Reading in the wrong layout
             // shifts part 2 and the money.
-            if (this.check_more18s.IsChecked.GetValueOrDefault() && this.check_more18s.IsChecked != null)
+            if (this.check_more18s.IsChecked.GetValueOrDefault())
             {
                 // Long layout: characters 0..20 at 100..141, four skipped bytes at 142..145, then
                 // the rest from 146.
@@ -374,7 +374,7 @@ namespace FlatOut_Tools
                         // and the hide-colours box is ticked. Here (i2 - 101) / 2 names the same
                         // character as the even byte before it, e.g. offsets 101 and 100 both give
                         // 0.
-                        if ((textBytes_2[(i2 - 101) / 2] == '#' || (textBytes_2[(i2 - 101) / 2] >= '0' && textBytes_2[(i2 - 101) / 2] <= '9')) && this.check_hide_c.IsChecked.GetValueOrDefault() && this.check_hide_c.IsChecked != null)
+                        if ((textBytes_2[(i2 - 101) / 2] == '#' || (textBytes_2[(i2 - 101) / 2] >= '0' && textBytes_2[(i2 - 101) / 2] <= '9')) && this.check_hide_c.IsChecked.GetValueOrDefault())
                         {
                             stream.WriteByte(3);
                         }
@@ -424,7 +424,7 @@ namespace FlatOut_Tools
 						}
 						else
 						{
-                            if ((textBytes_2[(i1 - 101) / 2] == '#' || (textBytes_2[(i1 - 101) / 2] >= '0' && textBytes_2[(i1 - 101) / 2] <= '9')) && this.check_hide_c.IsChecked.GetValueOrDefault() && this.check_hide_c.IsChecked != null)
+                            if ((textBytes_2[(i1 - 101) / 2] == '#' || (textBytes_2[(i1 - 101) / 2] >= '0' && textBytes_2[(i1 - 101) / 2] <= '9')) && this.check_hide_c.IsChecked.GetValueOrDefault())
 							{
 								stream.WriteByte(3); 
 							}
@@ -462,7 +462,7 @@ namespace FlatOut_Tools
 					        }
 					        else
 					        {
-                                if ((textBytes_2[(i3 - 105) / 2] == '#' || (textBytes_2[(i3 - 105) / 2] >= '0' && textBytes_2[(i3 - 105) / 2] <= '9')) && this.check_hide_c.IsChecked.GetValueOrDefault() && this.check_hide_c.IsChecked != null)
+                                if ((textBytes_2[(i3 - 105) / 2] == '#' || (textBytes_2[(i3 - 105) / 2] >= '0' && textBytes_2[(i3 - 105) / 2] <= '9')) && this.check_hide_c.IsChecked.GetValueOrDefault())
 						        {
 							        stream.WriteByte(3);
 						        }
