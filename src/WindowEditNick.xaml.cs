@@ -272,13 +272,13 @@ namespace FlatOut_Tools
             byte[] textBytes_2 = Encoding.Default.GetBytes(this.textOut_nick2.Text);
             bool checker = false;
 
-            // Each '#' colour marker must be followed by a digit 0x30..0x39. The first bad marker
+            // Each '#' colour marker must be followed by a digit '0'..'9'. The first bad marker
             // stops the save before the file is opened.
             for (int iterator1 = 0; iterator1 < textBytes_1.Length; ++iterator1)
             {
                 if (checker)
                 {
-                    if (textBytes_1[iterator1] >= '\x30' && textBytes_1[iterator1] <= '\x39')	// if '\x30' <= textBytes[iter] <= '\x39'
+                    if (textBytes_1[iterator1] >= '0' && textBytes_1[iterator1] <= '9')
                     {
                         checker = false;
                     }
@@ -288,7 +288,7 @@ namespace FlatOut_Tools
                         return;
                     }
                 }
-                if (textBytes_1[iterator1] == '\x23')
+                if (textBytes_1[iterator1] == '#')
                 {
                     checker = true;
                 }
@@ -299,7 +299,7 @@ namespace FlatOut_Tools
             {
                 if (checker)
                 {
-                    if (textBytes_2[iterator2] >= '\x30' && textBytes_2[iterator2] <= '\x39')
+                    if (textBytes_2[iterator2] >= '0' && textBytes_2[iterator2] <= '9')
                     {
                         checker = false;
                     }
@@ -309,7 +309,7 @@ namespace FlatOut_Tools
                         return;
                     }
                 }
-                if (textBytes_2[iterator2] == '\x23')
+                if (textBytes_2[iterator2] == '#')
                 {
                     checker = true;
                 }
@@ -403,8 +403,8 @@ namespace FlatOut_Tools
                 stream.Position = 136;
                 stream.Write(moneyBlocks, 0, moneyBlocks.Length);
 
-                // 0x88 is 136, so zeroing starts at 140, right after the four money bytes.
-                for (int i3 = 0x88 + moneyBlocks.Length; i3 < 203; i3++)
+                // Zeroing starts at 140, right after the four money bytes.
+                for (int i3 = 136 + moneyBlocks.Length; i3 < 203; i3++)
 		        {
                     stream.WriteByte(0x0);
 		        }
