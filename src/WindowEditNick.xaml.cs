@@ -12,7 +12,7 @@ namespace FlatOut_Tools
         private FileInfo[] profileFiles;
         private DirectoryInfo s_dir;
         private int Money_val = 0;
-        private bool sw = false;
+        private bool isProfileRead = false;
 
         public WindowEditNick()
         {
@@ -45,7 +45,7 @@ namespace FlatOut_Tools
                 this.buttonModifyNick.IsEnabled = false;
                 textOut_nick1.IsReadOnly = true;
                 textOut_nick2.IsReadOnly = true;
-                sw = false;
+                isProfileRead = false;
             }
             else
             {
@@ -62,7 +62,7 @@ namespace FlatOut_Tools
         private void check_more18s_Click(object sender, RoutedEventArgs e)
         {
             // After a read the profile is read again, so it is shown in the layout just chosen.
-            if (this.sw)
+            if (this.isProfileRead)
             {
                 this.buttonReadProf_Click(sender, e);
             }
@@ -261,7 +261,7 @@ namespace FlatOut_Tools
             this.textOut_nick1.IsReadOnly = false;
             this.textOut_nick2.IsReadOnly = false;
             this.textMoney.IsReadOnly = false;
-            this.sw = true;
+            this.isProfileRead = true;
         }
 
         private void buttonModifyNick_Click(object sender, RoutedEventArgs e)
